@@ -1,0 +1,8 @@
+using System.ServiceProcess;
+
+namespace jalroTix
+{
+	class Service
+	{
+	}
+}
