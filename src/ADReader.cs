@@ -1,7 +1,6 @@
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 using System.Collections.Generic;
-using Dalrotia.Crypto;
 using jalroTix.Model;
 
 namespace jalroTix
@@ -24,16 +23,8 @@ namespace jalroTix
     /// Reads users from one directory source; SyncUsers uses its ToString as the key for that
     /// source's counts.
     /// </summary>
-    public interface IADReader
+    public partial interface IADReader
     {
-        bool IsADServerReachable();
-
-        bool IsDirectoryEntryAccessible();
-
-        
-       
-        IEnumerable<SyncObject> GetDirectoryUsersEnum();
-
 
         string GetDomainName(string ldapPath);
 

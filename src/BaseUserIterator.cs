@@ -12,7 +12,7 @@ namespace jalroTix
     /// <summary>
     /// Common contract for readers that check reachability and then stream users to sync.
     /// </summary>
-    public interface IADReader
+    public partial interface IADReader
     {
         /// <summary>
         /// Determines whether a Active Directory server is reachable

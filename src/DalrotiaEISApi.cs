@@ -201,8 +201,8 @@ namespace jalroTix
                 // Provisioning status is derived from is_frozen here; the create and update paths
                 // derive it from active instead.
                 syncObject.provisioningStatus = syncObject.is_frozen ?
-                    ProvisioningStatus.PROVISIONING_STATUS_FROZEN :
-                    ProvisioningStatus.PROVISIONING_STATUS_ACTIVATED;
+                    ProvisioningStatus.PROVISIONED_INACTIVE :
+                    ProvisioningStatus.PROVISIONED_ACTIVE;
                 // A looked-up user has not been compared with the directory yet, so its sync state
                 // is unknown.
                 syncObject.syncStatus = SyncStatus.UNKNOWN;
@@ -235,8 +235,8 @@ namespace jalroTix
             if (obj != null)
             {
                 obj.provisioningStatus = obj.active ?
-                    ProvisioningStatus.PROVISIONING_STATUS_ACTIVATED :
-                    ProvisioningStatus.PROVISIONING_STATUS_FROZEN;
+                    ProvisioningStatus.PROVISIONED_ACTIVE :
+                    ProvisioningStatus.PROVISIONED_INACTIVE;
                 obj.syncStatus = SyncStatus.SYNC_CURRENT;
             }
             return obj;
@@ -292,8 +292,8 @@ namespace jalroTix
             if (obj != null)
             {
                 obj.provisioningStatus = obj.active ?
-                    ProvisioningStatus.PROVISIONING_STATUS_ACTIVATED :
-                    ProvisioningStatus.PROVISIONING_STATUS_FROZEN;
+                    ProvisioningStatus.PROVISIONED_ACTIVE :
+                    ProvisioningStatus.PROVISIONED_INACTIVE;
                 obj.syncStatus = SyncStatus.SYNC_CURRENT;
             }
 

@@ -1,5 +1,4 @@
 using System;
-using Dalrotia.Crypto;
 using jalroTix.Model;
 
 namespace jalroTix

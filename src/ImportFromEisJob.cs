@@ -4,6 +4,7 @@ using Quartz;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace jalroTix
 {
@@ -44,7 +45,7 @@ namespace jalroTix
         /// Run synchronization
         /// </remarks>  
         /// <param name="context">The execution context.</param>  
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             logger.Trace("Starting Import Job");
             try
@@ -291,8 +292,8 @@ namespace jalroTix
                         // inactive.
                         user.active = !user.is_frozen;
                         user.provisioningStatus = user.is_frozen ?
-                            ProvisioningStatus.PROVISIONING_STATUS_FROZEN :
-                            ProvisioningStatus.PROVISIONING_STATUS_ACTIVATED;
+                            ProvisioningStatus.PROVISIONED_INACTIVE :
+                            ProvisioningStatus.PROVISIONED_ACTIVE;
                         user.syncStatus = SyncStatus.IMPORTED_FROM_EIS;
                         _userPersistenceService.Insert(user);
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Quartz;
 using Quartz.Impl.Matchers;
 using NLog;
@@ -17,7 +18,7 @@ namespace jalroTix
 		/// </summary>
 		static int _syncIntervalInMinutes = _configuration.GetServiceConfiguration().GetSyncIntervalInMinutes();
 
-		public void Execute(IJobExecutionContext context)
+		public async Task Execute(IJobExecutionContext context)
 		{
 			try
 			{
@@ -37,7 +38,7 @@ namespace jalroTix
 					_logger.Info(string.Format($"Scheduling the sync job to run every { _syncIntervalInMinutes } minutes", _syncIntervalInMinutes));
 
 					// This looks up the default scheduler by name, the one OnStart created.
-					IScheduler sched = SchedulerRepository.Instance.Lookup("DefaultQuartzScheduler");
+					IScheduler sched = SchedulerRepository.Instance.Lookup("DefaultQuartzScheduler").Result;
 					IJobDetail job = JobBuilder.Create<SyncJob>()
 								  .WithIdentity("jalroTixJob", "jalroTixGroup")
 								  .Build();
@@ -51,12 +52,12 @@ namespace jalroTix
 								.RepeatForever())
 							  .Build();
 
-					sched.ScheduleJob(job, trigger);
+					sched.ScheduleJob(job, trigger).Wait();
 					_logger.Info("Added the sync job to the schedule.");
 
 					// This removes a trigger by key, and nothing shown schedules one with that
 					// key.
-					sched.UnscheduleJob(new TriggerKey("ezADSchedulerTrigger", "jalroTixGroup"));
+					sched.UnscheduleJob(new TriggerKey("ezADSchedulerTrigger", "jalroTixGroup")).Wait();
 					_logger.Info("Removed job: [ScheduleSyncJob] from the schedule.");
 				}
 			}

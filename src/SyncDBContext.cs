@@ -35,7 +35,7 @@ namespace jalroTix
 
 	public class SyncDBContext : DbContext
 	{
-		private static Configuration _config = Configuration.Instance;
+		private static jalroTix.Configuration _config = jalroTix.Configuration.Instance;
 
 		public DbSet<SyncObject> SyncObjects { get; set; }
 		public DbSet<UserGroup> UserGroups { get; set; }

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
-using Dalrotia.Crypto;
 using NLog;
 using Quartz;
-using jalroTix.Exceptions;
 using jalroTix.Model;
 using System.Linq;
+using System.Threading.Tasks;
 using System.DirectoryServices;
 
 
@@ -57,7 +56,7 @@ namespace jalroTix
         /// Runs one sync iteration: validates the configuration, the local database and
         /// the connectivity to EIS, then syncs groups and users and logs a summary.
         /// </summary>
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             logger.Info("execute SyncJob");
 

@@ -1,6 +1,8 @@
 using System;
 using System.ServiceProcess;
 using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
 using System.IO;
 using NLog;
 using System.Diagnostics;
@@ -78,15 +80,15 @@ namespace jalroTix
 		{
 			public string Name => "ezADDependentJobListener";
 
-			public void JobExecutionVetoed(IJobExecutionContext context)
+			public async Task JobExecutionVetoed(IJobExecutionContext context, CancellationToken cancellationToken = default(CancellationToken))
 			{
 			}
 
-			public void JobToBeExecuted(IJobExecutionContext context)
+			public async Task JobToBeExecuted(IJobExecutionContext context, CancellationToken cancellationToken = default(CancellationToken))
 			{
 			}
 
-			public void JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException)
+			public async Task JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException, CancellationToken cancellationToken = default(CancellationToken))
 			{
 				var jobName = context.JobDetail.Key.Name;
 
@@ -117,8 +119,8 @@ namespace jalroTix
 			}
 
 			logger.Info("jalroTixService::OnStart method, create scheduler");
-			IScheduler sched = new StdSchedulerFactory().GetScheduler();
-			sched.Start();
+			IScheduler sched = new StdSchedulerFactory().GetScheduler().Result;
+			sched.Start().Wait();
 
 			// define the chainable job's key
 			JobKey importFromEisJobKey = JobKey.Create("importFromEisJob", "ezADDependentJob");
@@ -149,12 +151,13 @@ namespace jalroTix
 			JobChainingJobListener chainListener = new JobChainingJobListener("ezADDependentJobChain");
 			chainListener.AddJobChainLink(importFromEisJobKey, scheduleSyncJobKey);
 			sched.ListenerManager.AddJobListener(chainListener, GroupMatcher<JobKey>.GroupEquals("ezADDependentJob"));
+			sched.ListenerManager.AddJobListener(new ezADDependentJobListener(), GroupMatcher<JobKey>.GroupEquals("ezADDependentJob"));
 
 			// Tell quartz to schedule the job using our trigger
-			sched.ScheduleJob(importFromEisJob, trigger);
+			sched.ScheduleJob(importFromEisJob, trigger).Wait();
 			// The schedule job has no trigger, so it must be stored durably or Quartz would refuse
 			// to add it.
-			sched.AddJob(scheduleSyncJob, false, false);
+			sched.AddJob(scheduleSyncJob, false, false).Wait();
 
 			logger.Info("Scheduled the ImportJob and Added the SchedulerJob");
 			if (!_testMode)
@@ -193,8 +196,8 @@ namespace jalroTix
 			}
 
 			// stop the scheduler that's going to re-start the sync
-			IScheduler sched = new StdSchedulerFactory().GetScheduler();
-			sched.Shutdown();
+			IScheduler sched = new StdSchedulerFactory().GetScheduler().Result;
+			sched.Shutdown().Wait();
 		}
 
 		protected override void OnShutdown()

@@ -1,4 +1,3 @@
-using Dalrotia.Crypto;
 using System;
 using System.Data.Entity;
 using System.Data.Entity.Migrations;
