@@ -1,0 +1,92 @@
+using System;
+using System.Data.Entity.Infrastructure;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using jalroTix.Model;
+using Quartz;
+using Quartz.Impl;
+using Xunit;
+
+namespace jalroTix.Tests
+{
+    public class CacheAndServiceTests
+    {
+        [Fact]
+        public void CacheCreatesItsTablesAndMarksOnlyActiveUsersStale()
+        {
+            TestEnvironment.Reset();
+            LocalUserPersistenceService cache = TestEnvironment.Cache;
+            Assert.True(cache.CanConnectToDatabase());
+            using (SyncDBContext context = new SyncDBContext(new jalroTixConf().GetDbConnectionString(), null))
+            {
+                Assert.Equal(new[] { "SyncObjects", "UserGroupAssignments", "UserGroups" },
+                    context.Database.SqlQuery<string>("SELECT name FROM sqlite_master WHERE type = 'table' ORDER BY name").ToArray());
+            }
+
+            cache.Insert(new SyncObject() { uuid = "1", email = "active@example.test", provisioningStatus = ProvisioningStatus.PROVISIONED_ACTIVE, syncStatus = SyncStatus.SYNC_CURRENT });
+            cache.Insert(new SyncObject() { uuid = "2", email = "frozen@example.test", provisioningStatus = ProvisioningStatus.PROVISIONED_INACTIVE, syncStatus = SyncStatus.SYNC_CURRENT });
+            cache.MarkExistingUsersAsStale();
+
+            Assert.Equal(new[] { "active@example.test" }, cache.FindSyncObjectsPendingDeactivation().Select(u => u.email));
+            Assert.Throws<DbUpdateException>(() => cache.Insert(new SyncObject() { uuid = "3", email = "active@example.test" }));
+        }
+
+        [Fact]
+        public void ServiceStartRunsTheImportThenSchedulesTheSync()
+        {
+            jalroTixConf conf = TestEnvironment.Reset();
+            using (ReleasedReader enter = new ReleasedReader())
+            {
+                TextReader console = Console.In;
+                Console.SetIn(enter);
+                Thread service = new Thread(() => new jalroTixService(new string[] { }).TestStartupAndStop(new string[] { }));
+                service.Start();
+                try
+                {
+                    // The import job chains the schedule job, which schedules the sync job at once.
+                    IScheduler scheduler = null;
+                    for (int i = 0; i < 600 && !HasSynced(scheduler); i++)
+                    {
+                        Thread.Sleep(100);
+                        scheduler = SchedulerRepository.Instance.Lookup("DefaultQuartzScheduler").Result;
+                    }
+
+                    Assert.True(HasSynced(scheduler));
+                    Assert.True(scheduler.CheckExists(new JobKey("jalroTixJob", "jalroTixGroup")).Result);
+                    Assert.Equal(new[] { DalrotiaEISApi.ORGANIZATION_URL_PREFIX + "org-1/" }, conf.OrganizationsOfAdmin);
+                }
+                finally
+                {
+                    enter.Release.Set();
+                    service.Join();
+                    Console.SetIn(console);
+                }
+                Assert.Null(SchedulerRepository.Instance.Lookup("DefaultQuartzScheduler").Result);
+            }
+        }
+
+        /// <summary>
+        /// A directory user is in EIS and no job runs any more.
+        /// </summary>
+        static bool HasSynced(IScheduler scheduler)
+        {
+            return scheduler != null && DalrotiaEISApi.GetInstance().FindOne("alice.anders@example.test")?.email != null
+                && scheduler.GetCurrentlyExecutingJobs().Result.Count == 0;
+        }
+
+        /// <summary>
+        /// Console input whose Enter comes when the test releases it.
+        /// </summary>
+        class ReleasedReader : TextReader
+        {
+            public readonly ManualResetEvent Release = new ManualResetEvent(false);
+
+            public override string ReadLine()
+            {
+                Release.WaitOne();
+                return "";
+            }
+        }
+    }
+}
