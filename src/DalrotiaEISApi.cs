@@ -84,7 +84,7 @@ namespace jalroTix
                 string adminEmail = Configuration.Instance.GetServiceConfiguration().GetAdminEmail();
                 // A 404 is logged as a bad admin id; any status other than 200 counts as
                 // unreachable.
-                HttpResponseMessage result = restClient.GetAsync("users/?" + adminEmail).Result;
+                HttpResponseMessage result = restClient.GetAsync("users/?email=" + System.Web.HttpUtility.UrlEncode(adminEmail)).Result;
 
                 if (result.StatusCode == HttpStatusCode.NotFound)
                 {
@@ -159,7 +159,7 @@ namespace jalroTix
         public SyncObject FindOne(long id)
         {
             // Looks a user up by numeric id: users/{id}/.
-            return FindOneHelper(string.Format("/{0}/", id));
+            return FindOneHelper(string.Format("{0}/", id));
         }
 
         public SyncObject FindOne(string emailAddress)

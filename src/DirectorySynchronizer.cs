@@ -101,8 +101,6 @@ namespace jalroTix
 
         private void UpdateUser(SyncObject cachedUser, SyncObject adUser, SyncResultCounts summaryCounts)
         {
-            // A user imported from EIS without memberships has no groups yet.
-            cachedUser.groups = cachedUser.groups ?? string.Empty;
             adUser.uuid = cachedUser.uuid;
             adUser.provisioningStatus = cachedUser.provisioningStatus;
 

@@ -49,9 +49,8 @@ namespace jalroTix
             {
                 if(string.IsNullOrEmpty(dalrotiaGroupName))
                 {
-                    // This returns and does not merely skip: an empty entry, such as one from a
-                    // trailing or doubled separator, ends the sync for every group after it.
-                    return;
+                    // An empty entry, such as one from a trailing or doubled separator, is skipped.
+                    continue;
                 }
                 // Counts each group processed; the progress log below keys off this number.
                 summaryCounts.incrementGroupsExistent();

@@ -220,6 +220,10 @@ namespace jalroTix
                 // Save then retrieve users to set groups
                 _userPersistenceService.Insert(userGroupAssignmentDTO);
                 SyncObject localUserSyncObject = _userPersistenceService.FindOneByUuid(userUuidString);
+                if (localUserSyncObject == null)
+                {
+                    continue;
+                }
 
                 // Group names build up in the user's groups field, joined by the directory
                 // separator, e.g. "g1;g2".

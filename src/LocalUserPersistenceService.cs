@@ -237,13 +237,13 @@ namespace jalroTix
                     context.Database.Log = s => { };
                 }
 
-                // The lookup only gates the delete. The object actually removed is the one passed
-                // in, identified by its entity key, not by email.
-                if (this.FindOneByEmail(context, deleted.email) != null)
+                // The row found by email is the one removed.
+                SyncObject existing = this.FindOneByEmail(context, deleted.email);
+                if (existing != null)
                 {
-                    // The helper saves itself and logs any exception instead of throwing. The
+                    // The helper saves itself and logs and rethrows any exception. The
                     // SaveChanges that follows then has nothing left to write.
-                    this.Delete(context, deleted);
+                    this.Delete(context, existing);
                     context.SaveChanges();
                 }
             }
@@ -320,9 +320,8 @@ namespace jalroTix
             }
             catch (System.Exception e)
             {
-                // Failures are logged and swallowed, so callers cannot tell a failed delete from a
-                // successful one.
                 _logger.Error(String.Format("Error deleting UserGroupAssignment: {0}, uuid: {1}, exception message: {2}", userGroupAssignment.uuid, userGroupAssignment.uuid, e.Message));
+                throw;
             }
         }
 
@@ -469,8 +468,6 @@ namespace jalroTix
         {
             try
             {
-                // Attach uses the object's key, so the passed object needs its key set even though
-                // Delete matched it by email.
                 GetOrAttach<SyncObject>(((IObjectContextAdapter)context).ObjectContext, "SyncObjects", ref syncObject);
                 context.SyncObjects.Remove(syncObject);
                 context.SaveChanges();
@@ -479,6 +476,7 @@ namespace jalroTix
             {
                 String error = String.Format("Error deleting SyncObject: {0}, uuid: {1}, exception message: {2}", syncObject.email, syncObject.uuid, e.Message);
                 _logger.Error(error);
+                throw;
             }
         }
 
@@ -494,6 +492,7 @@ namespace jalroTix
             {
                 String error = String.Format("Error deleting UserGroup: {0}, uuid: {1}, exception message: {2}", userGroup.name, userGroup.uuid, e.Message);
                 _logger.Error(error);
+                throw;
             }
         }
 

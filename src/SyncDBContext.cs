@@ -22,9 +22,8 @@ namespace jalroTix
 				connectionString = conf.GetDbConnectionString();
 			}
 
-			// One shared connection is kept for the process, and the connection string is used
-			// only on the first call, later strings are ignored.
-			if (_conn == null)
+			// One shared connection is kept for the process; another connection string replaces it.
+			if (_conn == null || _conn.ConnectionString != connectionString)
 			{
 				_conn = new SQLiteConnection(connectionString);
 			}
@@ -36,37 +35,41 @@ namespace jalroTix
 	public class SyncDBContext : DbContext
 	{
 		private static jalroTix.Configuration _config = jalroTix.Configuration.Instance;
+		private IDatabaseInitializer<SyncDBContext> _strategy;
 
 		public DbSet<SyncObject> SyncObjects { get; set; }
 		public DbSet<UserGroup> UserGroups { get; set; }
 		public DbSet<UserGroupAssignment> UserGroupAssignments { get; set; }
 
 		/// <summary>
-		/// Passing true lets this context dispose the shared connection, which the next
-		/// GetConnection call still returns.
+		/// The shared connection outlives this context, as GetConnection returns it again.
 		/// </summary>
-		public SyncDBContext() : base(DBConn.GetConnection(null), true)
+		public SyncDBContext() : base(DBConn.GetConnection(null), false)
 		{
 			if (_config == null || _config.GetServiceConfiguration() == null)
 			{
 				throw new SystemException("could not get DB configuration.");
 			}
-			System.Data.Entity.Database.SetInitializer<SyncDBContext>(_config.GetServiceConfiguration().GetDbInitializer());
+			_strategy = _config.GetServiceConfiguration().GetDbInitializer();
+			System.Data.Entity.Database.SetInitializer<SyncDBContext>(_strategy);
 		}
 
 		public SyncDBContext(string connectionString, IDatabaseInitializer<SyncDBContext> strategy)
 			: base(DBConn.GetConnection(connectionString), false)
 		{
+			_strategy = strategy;
 			System.Data.Entity.Database.SetInitializer<SyncDBContext>(strategy);
 		}
 
 		protected override void OnModelCreating(DbModelBuilder modelBuilder)
 		{
-			// Setting the initializer here overrides whatever either constructor set, because
-			// model creation runs after them.
-			System.Data.Entity.Database.SetInitializer<SyncDBContext>(
-					new SqliteCreateDatabaseIfNotExists<SyncDBContext>(modelBuilder, true)
-				);
+			// A context given no initializer gets create-if-not-exists, which needs the model builder.
+			if (_strategy == null)
+			{
+				System.Data.Entity.Database.SetInitializer<SyncDBContext>(
+						new SqliteCreateDatabaseIfNotExists<SyncDBContext>(modelBuilder, true)
+					);
+			}
 
 			DbModel dbModel = modelBuilder.Build(this.Database.Connection);
 			ISqlGenerator sqliteGenerator = new SqliteSqlGenerator();

@@ -71,9 +71,11 @@ namespace jalroTix
                     }
                 }
             }
-            // Strips the trailing separator. With no groups LastIndexOf returns -1 and Remove
-            // throws ArgumentOutOfRangeException.
-            combinedgrps = combinedgrps.Remove(combinedgrps.LastIndexOf(SEP, StringComparison.Ordinal));
+            // Strips the trailing separator, which is there unless no group name was found.
+            if (combinedgrps.Length > 0)
+            {
+                combinedgrps = combinedgrps.Remove(combinedgrps.LastIndexOf(SEP, StringComparison.Ordinal));
+            }
 
             //filter out the groups from the user groups, which has to match with the group allowlist configuration allowed to sync
             string allowedGroups = Configuration.Instance.GetServiceConfiguration().GetDalrotiaGroupsToSync();

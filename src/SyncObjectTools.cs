@@ -24,7 +24,8 @@ namespace jalroTix
 		public static string[] StringSplitter(string bigString)
 		{
 			string separator = Configuration.Instance.GetServiceConfiguration().GetADStringSeparator();
-			return bigString.Split(new string[] { separator }, StringSplitOptions.None);
+			// A null list, such as the groups of a record that has none, splits as an empty one.
+			return (bigString ?? string.Empty).Split(new string[] { separator }, StringSplitOptions.None);
 		}
 
 		/// <summary>

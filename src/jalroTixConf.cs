@@ -193,11 +193,11 @@ namespace jalroTix
         }
 
         /// <summary>
-        /// SyncDBContext.OnModelCreating puts the SQLite create-if-missing initializer in its place.
+        /// None, so SyncDBContext.OnModelCreating uses the SQLite create-if-missing initializer.
         /// </summary>
         public IDatabaseInitializer<SyncDBContext> GetDbInitializer()
         {
-            return new NullDatabaseInitializer<SyncDBContext>();
+            return null;
         }
     }
 }

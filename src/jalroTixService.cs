@@ -153,11 +153,12 @@ namespace jalroTix
 			sched.ListenerManager.AddJobListener(chainListener, GroupMatcher<JobKey>.GroupEquals("ezADDependentJob"));
 			sched.ListenerManager.AddJobListener(new ezADDependentJobListener(), GroupMatcher<JobKey>.GroupEquals("ezADDependentJob"));
 
+			// The schedule job has no trigger, so it must be stored durably or Quartz would refuse
+			// to add it. It is added first, so the chain listener finds it however soon the import
+			// job ends.
+			sched.AddJob(scheduleSyncJob, false, false).Wait();
 			// Tell quartz to schedule the job using our trigger
 			sched.ScheduleJob(importFromEisJob, trigger).Wait();
-			// The schedule job has no trigger, so it must be stored durably or Quartz would refuse
-			// to add it.
-			sched.AddJob(scheduleSyncJob, false, false).Wait();
 
 			logger.Info("Scheduled the ImportJob and Added the SchedulerJob");
 			if (!_testMode)
@@ -181,23 +182,26 @@ namespace jalroTix
 		protected override void OnStop()
 		{
 			// Update the service state to Stop Pending.
+			ServiceStatus serviceStatus = new ServiceStatus();
 			if (!_testMode)
 			{
-				ServiceStatus serviceStatus = new ServiceStatus();
 				serviceStatus.dwCurrentState = ServiceState.SERVICE_STOP_PENDING;
 				serviceStatus.dwWaitHint = 100000;
 				SetServiceStatus(this.ServiceHandle, ref serviceStatus);
 
 				logger.Info("OnStop.");
+			}
 
+			// stop the scheduler that's going to re-start the sync, once its running jobs end
+			IScheduler sched = new StdSchedulerFactory().GetScheduler().Result;
+			sched.Shutdown(true).Wait();
+
+			if (!_testMode)
+			{
 				// Update the service state to Stopped.
 				serviceStatus.dwCurrentState = ServiceState.SERVICE_STOPPED;
 				SetServiceStatus(this.ServiceHandle, ref serviceStatus);
 			}
-
-			// stop the scheduler that's going to re-start the sync
-			IScheduler sched = new StdSchedulerFactory().GetScheduler().Result;
-			sched.Shutdown().Wait();
 		}
 
 		protected override void OnShutdown()

@@ -30,6 +30,17 @@ namespace jalroTix.Tests
 
             Assert.Equal(new[] { "active@example.test" }, cache.FindSyncObjectsPendingDeactivation().Select(u => u.email));
             Assert.Throws<DbUpdateException>(() => cache.Insert(new SyncObject() { uuid = "3", email = "active@example.test" }));
+
+            // A user is deleted by email, and a context made from the settings can follow a disposed one.
+            cache.Delete(new SyncObject() { email = "frozen@example.test" });
+            Assert.Null(cache.FindOneByEmail("frozen@example.test"));
+            for (int i = 0; i < 2; i++)
+            {
+                using (SyncDBContext context = new SyncDBContext())
+                {
+                    Assert.Equal(1, context.SyncObjects.Count());
+                }
+            }
         }
 
         [Fact]

@@ -43,6 +43,10 @@ namespace jalroTix.Tests
 
             IADReader oneUser = new ADFilterUserIterator(new SyncObjectFactory(), "", TestEnvironment.STAFF_PATH, "(&(objectClass=user)(sn=Br*))");
             Assert.Equal("bob.brown@example.test", Assert.Single(oneUser.GetDirectoryUsersEnum()).email);
+
+            // A user in no group at all is yielded with no groups.
+            IADReader contractors = new ADFilterUserIterator(new SyncObjectFactory(), "", "example.test/OU=Contractors,DC=example,DC=test", "");
+            Assert.Equal("", Assert.Single(contractors.GetDirectoryUsersEnum()).groups);
         }
 
         [Fact]

@@ -51,6 +51,8 @@ namespace jalroTix.Tests
         public async Task SyncJobBringsEisInStepWithTheDirectory()
         {
             jalroTixConf conf = Imported();
+            // An empty entry in the group list is skipped.
+            conf.SetDalrotiaGroupsToSync("Sales; ; Engineering");
 
             await new SyncJob().Execute(null);
 
@@ -122,6 +124,10 @@ namespace jalroTix.Tests
             Assert.Single(EisAssignments());
             Assert.Null(TestEnvironment.Cache.FindUserGroupAssignment(TestEnvironment.Cache.FindOneByEmail("old.user@example.test").uuid, "Former"));
             Assert.Equal("Former", TestEnvironment.Cache.FindOneByEmail("new@example.test").groups);
+
+            // A user imported from EIS has no groups in the cache until one is added.
+            Assert.Equal(1, Sync(conf, DirectoryUser("viewer@example.test", "Sales")).getGroupAssignmentsCreated());
+            Assert.True(IsMember("viewer@example.test", "Sales"));
         }
 
         [Fact]
