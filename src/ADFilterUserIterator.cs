@@ -65,10 +65,9 @@ namespace jalroTix
                 string domainDN = GetDomainDistinguishedName(domainName);
                 string distinguishedName = GetDistinguishedName(_path, domainDN);
 
-                // Both objects are built only to see whether construction throws; they are never
-                // disposed or used.
-                GetSearchRoot(distinguishedName, domainName);
-                GetPrincipalContext(distinguishedName, domainName);
+                // Both objects are built only to see whether construction throws, then disposed.
+                GetSearchRoot(distinguishedName, domainName).Dispose();
+                GetPrincipalContext(distinguishedName, domainName).Dispose();
             }
             catch (Exception e)
             {
@@ -96,12 +95,12 @@ namespace jalroTix
 
             // Build a basic ADSI search using the specified ldap filter.
             DirectoryEntry SearchRoot = GetSearchRoot(distinguishedName, domainName);
-            // The context is not disposed in this method, unlike SearchRoot.
             PrincipalContext context = GetPrincipalContext(distinguishedName, domainName);
 
             // Disposal happens when enumeration ends or the caller disposes the enumerator,
             // because of the yield inside.
             using (SearchRoot)
+            using (context)
             {
                 using (DirectorySearcher Searcher = new DirectorySearcher(SearchRoot))
                 {
@@ -139,13 +138,13 @@ namespace jalroTix
                                 }
                                 else
                                 {
-                                    logger.Warn(string.Format("Not a valid dalrotia resource; will not sync. AdGUID: [{0}], email: [{1}]", newResource.adGuid, newResource.email));
+                                    logger.Warn(string.Format("Not a valid dalrotia resource; will not sync. AdGUID: [{0}], email: [{1}]", guidString, person.EmailAddress));
                                 }
                             }
                             else
                             {
-                                // Logged both when the GUID lookup fails and when the account is
-                                // disabled.
+                                // Logged both when the GUID lookup finds no user and when the
+                                // account is disabled.
                                 logger.Warn(string.Format("Did not find user by GUID! AdGUID: [{0}]", guidString));
                             }
                         }

@@ -68,9 +68,9 @@ namespace jalroTix
                 string domainDN = GetDomainDistinguishedName(domainName);
                 string distinguishedName = GetDistinguishedName(_path, domainDN);
 
-                // Built only to test construction; the results are discarded and never disposed.
-                GetSearchRoot(distinguishedName, domainName);
-                GetPrincipalContext(distinguishedName, domainName);
+                // Built only to test construction, then disposed.
+                GetSearchRoot(distinguishedName, domainName).Dispose();
+                GetPrincipalContext(distinguishedName, domainName).Dispose();
             }
             catch (Exception e)
             {
@@ -95,12 +95,12 @@ namespace jalroTix
             DirectoryEntry SearchRoot = GetSearchRoot(distinguishedName, domainName);
             PrincipalContext context = GetPrincipalContext(distinguishedName, domainName);
 
-            // Null when the group is not found; the sequence is then empty and SearchRoot is never
-            // disposed.
+            // Null when the group is not found; the sequence is then empty.
             string groupDN = GetGroupDistinguishedName(_groupName, domainName, domainDN);
             if (!string.IsNullOrEmpty(groupDN))
             {
                 using (SearchRoot)
+                using (context)
                 {
                     using (DirectorySearcher Searcher = new DirectorySearcher(SearchRoot))
                     {
@@ -132,18 +132,23 @@ namespace jalroTix
                                     }
                                     else
                                     {
-                                        logger.Warn(string.Format("Not a valid dalrotia resource; will not sync. AdGUID: [{0}], email: [{1}]", newResource.adGuid, newResource.email));
+                                        logger.Warn(string.Format("Not a valid dalrotia resource; will not sync. AdGUID: [{0}], email: [{1}]", guidString, person.EmailAddress));
                                     }
                                 }
                                 else
                                 {
-                                    // Covers disabled accounts as well as failed lookups.
+                                    // Covers disabled accounts as well as users not found.
                                     logger.Warn(string.Format("Did not find user by GUID! AdGUID: [{0}]", guidString));
                                 }
                             }
                         }
                     }
                 }
+            }
+            else
+            {
+                SearchRoot.Dispose();
+                context.Dispose();
             }
         }
 

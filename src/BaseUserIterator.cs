@@ -109,9 +109,13 @@ namespace jalroTix
                 }
 
                 // get the domains in the forest
-                foreach (Domain domain in forest.Domains)
+                using (forest)
                 {
-                    m_Domains.Add(domain.Name);
+                    foreach (Domain domain in forest.Domains)
+                    {
+                        m_Domains.Add(domain.Name);
+                        domain.Dispose();
+                    }
                 }
             }
             catch (Exception e)
@@ -156,10 +160,11 @@ namespace jalroTix
         /// <returns>string</returns>
         public string GetCurrentDomainPath()
         {
-            // The entry is not disposed, and it binds to whatever domain the current process
-            // belongs to.
-            DirectoryEntry objRootDSE = new DirectoryEntry("LDAP://RootDSE");
-            return "LDAP://" + objRootDSE.Properties["defaultNamingContext"][0].ToString();
+            // It binds to whatever domain the current process belongs to.
+            using (DirectoryEntry objRootDSE = new DirectoryEntry("LDAP://RootDSE"))
+            {
+                return "LDAP://" + objRootDSE.Properties["defaultNamingContext"][0].ToString();
+            }
         }
 
         /// <summary>
@@ -174,13 +179,15 @@ namespace jalroTix
             // Uses the process identity and ignores the configured ADUser.
             DirectoryContext domainContext = new DirectoryContext(DirectoryContextType.Domain, domainName);
 
-            Domain domain = Domain.GetDomain(domainContext);
-            DirectoryEntry x = domain.GetDirectoryEntry();
-            // The property is read twice; a missing value throws NullReferenceException.
-            logger.Debug(string.Format("domainDistinguishedName: {0}", x.Properties["DistinguishedName"].Value.ToString()));
+            using (Domain domain = Domain.GetDomain(domainContext))
+            using (DirectoryEntry x = domain.GetDirectoryEntry())
+            {
+                // The property is read twice; a missing value throws NullReferenceException.
+                logger.Debug(string.Format("domainDistinguishedName: {0}", x.Properties["DistinguishedName"].Value.ToString()));
 
-            logger.Trace("Finishing GetDomainDistinguishedName.");
-            return x.Properties["DistinguishedName"].Value.ToString();
+                logger.Trace("Finishing GetDomainDistinguishedName.");
+                return x.Properties["DistinguishedName"].Value.ToString();
+            }
         }
 
         /// <summary>
@@ -199,14 +206,16 @@ namespace jalroTix
             {
                 // Matches on the name attribute; a duplicate name makes FindByIdentity throw
                 // MultipleMatchesException.
-                GroupPrincipal group = GroupPrincipal.FindByIdentity(pc, System.DirectoryServices.AccountManagement.IdentityType.Name, groupName);
-                if (group == null)
+                using (GroupPrincipal group = GroupPrincipal.FindByIdentity(pc, System.DirectoryServices.AccountManagement.IdentityType.Name, groupName))
                 {
-                    logger.Error("Invalid group name: " + groupName);
-                    return null;
-                }
+                    if (group == null)
+                    {
+                        logger.Error("Invalid group name: " + groupName);
+                        return null;
+                    }
 
-                return group.DistinguishedName;
+                    return group.DistinguishedName;
+                }
             }
         }
 
@@ -258,9 +267,9 @@ namespace jalroTix
             }
             else
             {
-                // ReadonlyServer allows a read-only DC, and ServerBind expects the path to name a
-                // server.
-                de = new DirectoryEntry(adsPath, Configuration.Instance.GetServiceConfiguration().ADUser, Configuration.Instance.GetServiceConfiguration().ADPassword, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer | AuthenticationTypes.ServerBind);
+                // ReadonlyServer allows a read-only DC. The path names no server, so ServerBind is
+                // not set.
+                de = new DirectoryEntry(adsPath, Configuration.Instance.GetServiceConfiguration().ADUser, Configuration.Instance.GetServiceConfiguration().ADPassword, AuthenticationTypes.Secure | AuthenticationTypes.ReadonlyServer);
             }
 
             logger.Debug(string.Format("adsPath {0}.", adsPath));
@@ -309,8 +318,10 @@ namespace jalroTix
         /// <returns>string</returns>
         public string GetGroupMemberFilter(string groupDistinguishedName)
         {
-            // Only return user objects.
-            return "(&(objectCategory=person)(objectClass=user)(memberof:1.2.840.113556.1.4.1941:=" + groupDistinguishedName + "))";
+            // Only return user objects. The DN is escaped as a filter value (RFC 4515), so that
+            // parentheses, asterisks and backslashes in it match as themselves.
+            string value = groupDistinguishedName.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
+            return "(&(objectCategory=person)(objectClass=user)(memberof:1.2.840.113556.1.4.1941:=" + value + "))";
         }
 
         /// <summary>

@@ -29,16 +29,9 @@ namespace jalroTix
         /// <returns>The ezUser object.</returns>
         public static new ezUser FindByIdentity(PrincipalContext context, IdentityType identityType, string identityValue)
         {
-            // Any lookup failure, including an ambiguous match, is swallowed and reported as null,
-            // the same as not found.
-            try
-            {
-                return (ezUser)FindByIdentityWithType(context, typeof(ezUser), identityType, identityValue);
-            }
-            catch (Exception)
-            {
-            }
-            return null;
+            // Null means not found; a lookup failure, such as an ambiguous match or an unreachable
+            // server, is thrown to the caller.
+            return (ezUser)FindByIdentityWithType(context, typeof(ezUser), identityType, identityValue);
         }
 
         /// <summary>

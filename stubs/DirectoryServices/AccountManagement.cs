@@ -91,9 +91,13 @@ namespace System.DirectoryServices.AccountManagement
         public void Dispose() => disposed = true;
     }
 
-    public abstract class Principal
+    public abstract class Principal : IDisposable
     {
         internal Principal(PrincipalContext context) => Context = context ?? throw new ArgumentNullException(nameof(context));
+
+        public void Dispose()
+        {
+        }
 
         internal PrincipalContext Context { get; }
 

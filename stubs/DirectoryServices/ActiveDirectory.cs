@@ -56,7 +56,7 @@ namespace System.DirectoryServices.ActiveDirectory
         }
     }
 
-    public class Forest
+    public class Forest : IDisposable
     {
         private Forest(Domain domain) => Domains = new ReadOnlyCollection<Domain>(new[] { domain });
 
@@ -67,9 +67,13 @@ namespace System.DirectoryServices.ActiveDirectory
         /// <summary>Context type Forest or DirectoryServer; a null name means the current forest.</summary>
         public static Forest GetForest(DirectoryContext context) =>
             new Forest(new Domain(context.Resolve("forest", DirectoryContextType.Forest), context));
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class Domain
+    public class Domain : IDisposable
     {
         private readonly string rootDn;
         private readonly DirectoryContext context;
@@ -90,6 +94,10 @@ namespace System.DirectoryServices.ActiveDirectory
         /// <summary>The domain root entry, LDAP://dnsname/DC=...</summary>
         public DirectoryEntry GetDirectoryEntry() =>
             new DirectoryEntry("LDAP://" + Name + "/" + rootDn, context.UserName, context.Password, AuthenticationTypes.Secure);
+
+        public void Dispose()
+        {
+        }
     }
 
     public class ActiveDirectoryObjectNotFoundException : Exception

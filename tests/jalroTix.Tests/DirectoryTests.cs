@@ -62,6 +62,10 @@ namespace jalroTix.Tests
             Assert.Equal("Engineering", users[0].groups);
             Assert.Equal(new[] { "Backend", "Engineering" }, users[1].groups.Split(new[] { "; " }, System.StringSplitOptions.None).OrderBy(g => g));
             Assert.False(new ADGroupUserIterator(new SyncObjectFactory(), "", TestEnvironment.STAFF_PATH, "Nobody").IsADServerReachable());
+
+            // Parentheses in the group's name are matched as themselves.
+            IADReader salesEu = new ADGroupUserIterator(new SyncObjectFactory(), "", TestEnvironment.STAFF_PATH, "Sales (EU)");
+            Assert.Equal("alice.anders@example.test", Assert.Single(salesEu.GetDirectoryUsersEnum()).email);
         }
     }
 }
