@@ -170,7 +170,12 @@ namespace jalroTix
                 throw new SystemException("Invalid configuration - not written.");
             }
 
-            // A null _config serializes as "null", so that text is what gets written.
+            // A null configuration is written as the defaults.
+            if (_config == null)
+            {
+                _config = new jalroTixConf();
+            }
+
             byte[] output = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(_config, Newtonsoft.Json.Formatting.None));
             string confPath = Path.Combine(_directory, CONF_FILENAME);
 

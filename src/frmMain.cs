@@ -300,7 +300,7 @@ namespace jalroTix
             // Credentials are passed only when a target server is configured.
             if (!String.IsNullOrEmpty(dialog.TargetComputer))
             {
-                dialog.SetCredentials(serviceConfiguration.ADUser, String.Empty);
+                dialog.SetCredentials(serviceConfiguration.ADUser, serviceConfiguration.ADPassword);
             }
 
             if (dialog.ShowDialog() == DialogResult.OK)
@@ -366,13 +366,15 @@ namespace jalroTix
         // BEGIN Of Configuration Second Page ===================================================
         private void pnlConfigSecondBtnSelectLogFolderPath_Click(object sender, EventArgs e)
         {
-            CommonOpenFileDialog dialog = new CommonOpenFileDialog();
-            dialog.InitialDirectory = @"C:\Users";
-            dialog.IsFolderPicker = true;
-
-            if (dialog.ShowDialog() == CommonFileDialogResult.Ok)
+            using (CommonOpenFileDialog dialog = new CommonOpenFileDialog())
             {
-                pnlConfigSecondTxtLogFolderPath.Text = dialog.FileName;
+                dialog.InitialDirectory = @"C:\Users";
+                dialog.IsFolderPicker = true;
+
+                if (dialog.ShowDialog() == CommonFileDialogResult.Ok)
+                {
+                    pnlConfigSecondTxtLogFolderPath.Text = dialog.FileName;
+                }
             }
 
         }
@@ -541,6 +543,10 @@ namespace jalroTix
                     "Failed to restart the sync service. Please try again. The new configuration will not be applied if the service is not restarted." + $"\n{exc.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
+            finally
+            {
+                sc.Dispose();
+            }
         }
 
         private void pnlLoginTxtPassword_KeyDown(object sender, KeyEventArgs e)
@@ -571,7 +577,7 @@ namespace jalroTix
             };
             if (!String.IsNullOrEmpty(dialog.TargetComputer))
             {
-                dialog.SetCredentials(serviceConfiguration.ADUser, String.Empty);
+                dialog.SetCredentials(serviceConfiguration.ADUser, serviceConfiguration.ADPassword);
             }
 
             if (dialog.ShowDialog() == DialogResult.OK)

@@ -51,6 +51,11 @@ namespace jalroTix.Tests
             File.WriteAllText(Path.Combine(directory, "config.dat"), "not encrypted");
             Configuration.Instance.SetConfiguration(null);
             Assert.Null(Configuration.Instance.GetServiceConfiguration());
+
+            // Written after the failed read, the file holds the defaults.
+            Assert.True(Configuration.Instance.WriteServiceConfiguration());
+            Configuration.Instance.SetConfiguration(null);
+            Assert.Equal(60, Configuration.Instance.GetServiceConfiguration().GetSyncIntervalInMinutes());
             TestEnvironment.RestoreConfiguration();
         }
 
