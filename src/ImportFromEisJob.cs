@@ -156,12 +156,12 @@ namespace jalroTix
             {
                 // Organization entries are full URLs ending in '/', so the path is appended
                 // straight on.
-                string usersPage = organization + "user_groups/?per_page=" + DalrotiaEISApi.RECORDS_PER_PAGE;
+                string userGroupsPage = organization + "user_groups/?per_page=" + DalrotiaEISApi.RECORDS_PER_PAGE;
                 try
                 {
                     do
                     {
-                        IList<UserGroup> userGroupsInOrganization = dalrotiaEisApi.FindAllPerPage<UserGroup>(ref usersPage);
+                        IList<UserGroup> userGroupsInOrganization = dalrotiaEisApi.FindAllPerPage<UserGroup>(ref userGroupsPage);
 
                         if (userGroupsInOrganization == null || userGroupsInOrganization.Count == 0)
                         {
@@ -171,7 +171,7 @@ namespace jalroTix
                         string organizationForGroup = organization.Remove(organization.Length - 1).Replace(DalrotiaEISApi.ORGANIZATION_URL_PREFIX, string.Empty);
                         
                         // If 'userGroupsInOrganization' is not empty or null save it into local database and
-                        // execute the method until there is no more data to do (until 'FindAllPerPage' will get usersPage = null)
+                        // execute the method until there is no more data to do (until 'FindAllPerPage' will get userGroupsPage = null)
                         foreach (var userGroup in userGroupsInOrganization)
                         {
                             userGroup.SyncStatus = SyncStatus.IMPORTED_FROM_EIS;
@@ -182,7 +182,7 @@ namespace jalroTix
                             _userPersistenceService.Insert(userGroup);
                         }
 
-                    } while (!string.IsNullOrEmpty(usersPage));
+                    } while (!string.IsNullOrEmpty(userGroupsPage));
                 }
                 catch (Exception)
                 {
@@ -195,23 +195,22 @@ namespace jalroTix
 
         private void SaveUserGroupAssignmentsPerPage(Dictionary<string, string> userGroups, IList<UserGroupAssignment> userGroupAssignmentsInPage)
         {
-            string PREFIX_OF_USERS = DalrotiaEISApi.BASE_URL + "users/"; //ignored value we want is after this
             foreach (UserGroupAssignment userGroupAssignmentDTO in userGroupAssignmentsInPage)
             {
                 // Get group name
                 int index = userGroupAssignmentDTO.user_group.IndexOf("/user_groups/", StringComparison.OrdinalIgnoreCase);
-                String userGroupAssignmentId = userGroupAssignmentDTO.user_group.Substring(index + 13);
-                userGroupAssignmentId = userGroupAssignmentId.Remove(userGroupAssignmentId.Length - 1);
+                String userGroupUuid = userGroupAssignmentDTO.user_group.Substring(index + 13);
+                userGroupUuid = userGroupUuid.Remove(userGroupUuid.Length - 1);
                 // Throws KeyNotFoundException if the group was not imported, and that aborts the
                 // rest of the organization.
-                userGroupAssignmentDTO.userGroupName = userGroups[userGroupAssignmentId];
-                userGroupAssignmentDTO.user_group = userGroupAssignmentId;
+                userGroupAssignmentDTO.userGroupName = userGroups[userGroupUuid];
+                userGroupAssignmentDTO.user_group = userGroupUuid;
 
                 // Set status to 'IMPORTED_FROM_EIS' because we're in import. No more actions/syncronizations required.
                 userGroupAssignmentDTO.SyncStatus = SyncStatus.IMPORTED_FROM_EIS;
 
                 // Get the uuid of the user
-                string userUuidString = userGroupAssignmentDTO.user.Replace(PREFIX_OF_USERS, string.Empty);
+                string userUuidString = userGroupAssignmentDTO.user.Replace(DalrotiaEISApi.USER_URL_PREFIX, string.Empty);
                 // Drops the trailing '/' left after removing the users URL prefix, leaving the
                 // bare uuid.
                 userUuidString = userUuidString.Remove(userUuidString.Length - 1);
@@ -256,17 +255,17 @@ namespace jalroTix
                     string organizationForGroup = organization.Remove(organization.Length - 1).Replace(DalrotiaEISApi.ORGANIZATION_URL_PREFIX, string.Empty);
                     // Assignments are filtered per organization with a relative URL against the
                     // client's base address.
-                    var usersPage = "user_group_assignments/?organization=" + organizationForGroup + "&per_page=" + DalrotiaEISApi.RECORDS_PER_PAGE;
+                    var userGroupAssignmentsPage = "user_group_assignments/?organization=" + organizationForGroup + "&per_page=" + DalrotiaEISApi.RECORDS_PER_PAGE;
                     do
                     {
-                        IList<UserGroupAssignment> userGroupAssignments = dalrotiaEisApi.FindAllPerPage<UserGroupAssignment>(ref usersPage);
+                        IList<UserGroupAssignment> userGroupAssignments = dalrotiaEisApi.FindAllPerPage<UserGroupAssignment>(ref userGroupAssignmentsPage);
                         if (userGroupAssignments == null || userGroupAssignments.Count == 0)
                         {
                             break;
                         }
                         SaveUserGroupAssignmentsPerPage(userGroups, userGroupAssignments);
                     }
-                    while (!string.IsNullOrEmpty(usersPage));
+                    while (!string.IsNullOrEmpty(userGroupAssignmentsPage));
                     logger.Info("Successfully imported user group assignments to local cache.");
                 }
                 catch (Exception)
@@ -301,7 +300,6 @@ namespace jalroTix
                         user.syncStatus = SyncStatus.IMPORTED_FROM_EIS;
                         _userPersistenceService.Insert(user);
                     }
-                    usersInPage = null;
                 }
                 while (!string.IsNullOrEmpty(usersPage));
                 logger.Info("Successfully imported users from EIS.");
