@@ -207,14 +207,6 @@ namespace jalroTix
                 // is unknown.
                 syncObject.syncStatus = SyncStatus.UNKNOWN;
 
-                JsonSerializerSettings settings = new JsonSerializerSettings()
-                {
-                    NullValueHandling = NullValueHandling.Ignore,
-                    ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-                };
-                // The serialized string is discarded, so this call has no effect on the result.
-                JsonConvert.SerializeObject(syncObject, Formatting.None, settings);
-
                 return syncObject;
             }
             catch (Exception e)
@@ -355,11 +347,11 @@ namespace jalroTix
             };
             // Null members are left out of the body, so unset fields are not sent as explicit
             // nulls.
-            string syncObject = JsonConvert.SerializeObject(dalrotiaEisObject, Formatting.None, settings);
+            string requestBody = JsonConvert.SerializeObject(dalrotiaEisObject, Formatting.None, settings);
 
             HttpRequestMessage request = new HttpRequestMessage
             {
-                Content = (method == HttpMethod.Post || method == HttpMethod.Put) ? new StringContent(syncObject, Encoding.UTF8, "application/json") : null,
+                Content = (method == HttpMethod.Post || method == HttpMethod.Put) ? new StringContent(requestBody, Encoding.UTF8, "application/json") : null,
                 Method = method,
                 RequestUri = new System.Uri(restClient.BaseAddress + address)
             };

@@ -86,14 +86,6 @@ namespace jalroTix
                 // not declare without throwing.
                 JsonConvert.PopulateObject(response, user, serializerSettings);
 
-                JsonSerializerSettings settings = new JsonSerializerSettings()
-                {
-                    NullValueHandling = NullValueHandling.Ignore,
-                    ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-                };
-                // The serialized string is discarded, so this call leaves the user unchanged.
-                JsonConvert.SerializeObject(user, Formatting.None, settings);
-
                 return user;
             }
             catch (Exception e)
