@@ -150,7 +150,7 @@ namespace jalroTix
                 {
                     // On a read or decrypt error _config stays null, the caller gets null, and the
                     // next call retries.
-                    _logger.Fatal(e, string.Format(@"Read configuration file exception. Please configure the sync tool again."));
+                    _logger.Fatal(e, "Read configuration file exception. Please configure the sync tool again.");
                 }
             }
 
@@ -191,7 +191,7 @@ namespace jalroTix
                 // Creates the folder if missing; this does nothing when it already exists.
                 fileInfo.Directory.Create();
                 File.WriteAllBytes(confPath, ProtectedData.Protect(output, null, DataProtectionScope.LocalMachine));
-                _logger.Debug(string.Format(@"Configuration file written successfully."));
+                _logger.Debug("Configuration file written successfully.");
             }
             catch (Exception)
             {

@@ -474,8 +474,7 @@ namespace jalroTix
             }
             catch(System.Exception e)
             {
-                String error = String.Format("Error deleting SyncObject: {0}, uuid: {1}, exception message: {2}", syncObject.email, syncObject.uuid, e.Message);
-                _logger.Error(error);
+                _logger.Error(String.Format("Error deleting SyncObject: {0}, uuid: {1}, exception message: {2}", syncObject.email, syncObject.uuid, e.Message));
                 throw;
             }
         }
@@ -490,8 +489,7 @@ namespace jalroTix
             }
             catch(System.Exception e)
             {
-                String error = String.Format("Error deleting UserGroup: {0}, uuid: {1}, exception message: {2}", userGroup.name, userGroup.uuid, e.Message);
-                _logger.Error(error);
+                _logger.Error(String.Format("Error deleting UserGroup: {0}, uuid: {1}, exception message: {2}", userGroup.name, userGroup.uuid, e.Message));
                 throw;
             }
         }

@@ -35,7 +35,7 @@ namespace jalroTix
 				{
 					serviceConfiguration.GetRunInterval();
 
-					_logger.Info(string.Format($"Scheduling the sync job to run every { _syncIntervalInMinutes } minutes", _syncIntervalInMinutes));
+					_logger.Info($"Scheduling the sync job to run every { _syncIntervalInMinutes } minutes");
 
 					// This looks up the default scheduler by name, the one OnStart created.
 					IScheduler sched = SchedulerRepository.Instance.Lookup("DefaultQuartzScheduler").Result;

@@ -133,7 +133,7 @@ namespace jalroTix
                         logger.Info(String.Format("====SYNCED User-Group-Assignments: {0}", summaryCounts.SummaryGroupAssignmentsCountsToString()));
                         logger.Info(String.Format("====SYNCED AD groups: {0}", summaryCounts.SummaryGroupCountsToString()));
                         logger.Info(String.Format("====DELETED AD groups: {0}", summaryCounts.SummaryGroupDeletedCountsToString()));
-                        logger.Info(String.Format("=================================="));
+                        logger.Info("==================================");
                     }
                 }
                 else
@@ -205,8 +205,6 @@ namespace jalroTix
 
             //create Iterators for all filter configurations
             List<IADReader> iterators = new List<IADReader>();
-            // Never used.
-            var iteratorResult = new SyncResultCounts();
             // Loop through search roots
             foreach(DSSearchRoot dsSearchRoot in serviceConfiguration.GetSearchRoots())
             {

@@ -153,8 +153,8 @@ namespace jalroTix
 			var cachedJson = JsonConvert.SerializeObject(orig, Formatting.None, jsonSerializerSettings);
 			var compareJson = JsonConvert.SerializeObject(compare, Formatting.None, jsonSerializerSettings);
 
-			logger.Trace($"SyncObject differs on field [{field}]. Cached record: [{JsonConvert.SerializeObject(orig, Formatting.None, jsonSerializerSettings)}] " +
-				$"and current record: [{JsonConvert.SerializeObject(compare, Formatting.None, jsonSerializerSettings)}]");
+			logger.Trace($"SyncObject differs on field [{field}]. Cached record: [{cachedJson}] " +
+				$"and current record: [{compareJson}]");
 		}
 
 		public static bool AreStringFieldsDifferent(string orig, string compare)
