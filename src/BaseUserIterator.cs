@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.DirectoryServices;
@@ -88,10 +87,6 @@ namespace jalroTix
         /// <returns>boolean</returns>
         public static bool IsDomainAccessible()
         {
-            // The collected names are never read; the loop only forces the domain enumeration, so
-            // any failure shows up here.
-            ArrayList m_Domains = new ArrayList();
-
             Forest forest;
             try
             {
@@ -108,12 +103,11 @@ namespace jalroTix
                     forest = Forest.GetForest(new DirectoryContext(DirectoryContextType.DirectoryServer, conf.GetServiceConfiguration().ADServer, conf.GetServiceConfiguration().ADUser, conf.GetServiceConfiguration().ADPassword));
                 }
 
-                // get the domains in the forest
+                // Enumerating the forest's domains is the check, so any failure shows up here.
                 using (forest)
                 {
                     foreach (Domain domain in forest.Domains)
                     {
-                        m_Domains.Add(domain.Name);
                         domain.Dispose();
                     }
                 }
