@@ -79,7 +79,7 @@ namespace jalroTix
             // Populate second configuration page with previously specified configuration data
             pnlConfigSecondNumInterval.Value =
                 (serviceConfiguration.GetSyncIntervalInMinutes() >= 1)
-                ? serviceConfiguration.GetSyncIntervalInMinutes() : 60;
+                ? serviceConfiguration.GetSyncIntervalInMinutes() : jalroTixConf.DEFAULT_SYNC_INTERVAL_IN_MINUTES;
             pnlConfigSecondTxtLogFolderPath.Text = serviceConfiguration.GetLogFolderPath();
 
             // Subheader texts have to be in this file because of multiline strings
@@ -137,14 +137,14 @@ namespace jalroTix
                 // either case.
                 if (!String.IsNullOrEmpty(selectionDialog.ObjectPath))
                 {
-                    DSSearchRoot tmp = new DSSearchRoot();
-                    tmp.serverName = serviceConfiguration.ADServer;
-                    tmp.path = selectionDialog.ObjectPath;
-                    tmp.groupName = string.Empty;
+                    DSSearchRoot searchRoot = new DSSearchRoot();
+                    searchRoot.serverName = serviceConfiguration.ADServer;
+                    searchRoot.path = selectionDialog.ObjectPath;
+                    searchRoot.groupName = string.Empty;
                     // New roots start with a filter that matches user objects only.
-                    tmp.ldapQuery = "(&(objectCategory=person)(objectClass=user))";
+                    searchRoot.ldapQuery = "(&(objectCategory=person)(objectClass=user))";
 
-                    pnlConfigFirstLstbxADRoots.Items.Add(tmp);
+                    pnlConfigFirstLstbxADRoots.Items.Add(searchRoot);
                 }
             }
             selectionDialog.Dispose();
@@ -331,9 +331,9 @@ namespace jalroTix
                     pnlConfigFirstTxtDalrotiaGroupsToSync.Text = pnlConfigFirstTxtDalrotiaGroupsToSync.Text + serviceConfiguration.GetADStringSeparator();
                 }
 
-                foreach (string act in picked_except_already_exist)
+                foreach (string groupName in picked_except_already_exist)
                 {
-                    pnlConfigFirstTxtDalrotiaGroupsToSync.Text = pnlConfigFirstTxtDalrotiaGroupsToSync.Text + act + serviceConfiguration.GetADStringSeparator();
+                    pnlConfigFirstTxtDalrotiaGroupsToSync.Text = pnlConfigFirstTxtDalrotiaGroupsToSync.Text + groupName + serviceConfiguration.GetADStringSeparator();
                 }
 
                 pnlConfigFirstTxtDalrotiaGroupsToSync.Text = pnlConfigFirstTxtDalrotiaGroupsToSync.Text.Remove(pnlConfigFirstTxtDalrotiaGroupsToSync.Text.Length - serviceConfiguration.GetADStringSeparator().Length);
@@ -455,17 +455,17 @@ namespace jalroTix
             {
                 string logFolderPath = pnlConfigSecondTxtLogFolderPath.Text;
                 XDocument xdoc = XDocument.Load("NLog.config");
-                string tmp;
-                string archivetmp;
+                string logFileName;
+                string archiveFileName;
                 // The elements are looked up in the document's default namespace. NLog.config
                 // normally declares its own XML namespace, and unqualified names would then match
                 // nothing.
-                XNamespace snx = xdoc.Root.GetDefaultNamespace();
+                XNamespace nlogNamespace = xdoc.Root.GetDefaultNamespace();
 
                 // The logging rule and the file target are both found by the name "t1". If either
                 // is missing, the SetAttributeValue call that follows throws. The catch then
                 // reports that NLog.config could not be saved.
-                var loggingrule = xdoc.Descendants(snx + "logger")
+                var loggingrule = xdoc.Descendants(nlogNamespace + "logger")
                     .FirstOrDefault(t => (string)t.Attribute("writeTo") == "t1");
 
                 if (!String.IsNullOrEmpty(logFolderPath))
@@ -473,25 +473,25 @@ namespace jalroTix
                     // Drop one trailing backslash so the file name does not get a doubled
                     // separator. "C:\Logs\" becomes "C:\Logs\log.txt".
                     if (logFolderPath.EndsWith("\\")) logFolderPath = logFolderPath.Remove(logFolderPath.Length - 1);
-                    tmp = logFolderPath + @"\log.txt";
+                    logFileName = logFolderPath + @"\log.txt";
                     // {#} is NLog's archive number placeholder, giving files such as log.1.txt in
                     // the same folder.
-                    archivetmp = logFolderPath + @"\log.{#}.txt";
+                    archiveFileName = logFolderPath + @"\log.{#}.txt";
                     loggingrule.SetAttributeValue("minlevel", "Trace");
                 }
                 else
                 {
-                    tmp = string.Empty;
-                    archivetmp = string.Empty;
+                    logFileName = string.Empty;
+                    archiveFileName = string.Empty;
                     // An empty log folder turns the rule off and blanks both file names, so file
                     // logging stops.
                     loggingrule.SetAttributeValue("minlevel", "Off");
                 }
 
-                var logfileTarget = xdoc.Descendants(snx + "target")
+                var logfileTarget = xdoc.Descendants(nlogNamespace + "target")
                     .FirstOrDefault(t => (string)t.Attribute("name") == "t1");
-                logfileTarget.SetAttributeValue("fileName", tmp);
-                logfileTarget.SetAttributeValue("archiveFileName", archivetmp);
+                logfileTarget.SetAttributeValue("fileName", logFileName);
+                logfileTarget.SetAttributeValue("archiveFileName", archiveFileName);
 
                 xdoc.Save("NLog.config");
                 // This reloads only the loggers of this process. The service reads the file again

@@ -27,7 +27,7 @@ namespace jalroTix
         /// Joins group names in one string, as the configuration window tells the user.
         /// </summary>
         const string AD_STRING_SEPARATOR = "; ";
-        const int DEFAULT_SYNC_INTERVAL_IN_MINUTES = 60;
+        public const int DEFAULT_SYNC_INTERVAL_IN_MINUTES = 60;
         const string DEFAULT_CLAIM_EMAIL_LANGUAGE = "en";
         const string DB_FILENAME = "jalroTix.sqlite";
 
