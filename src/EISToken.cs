@@ -151,10 +151,6 @@ namespace jalroTix
 
 				HttpResponseMessage httpResponse = _httpClient.PostAsync(_eisUrl + "/oauth/access_token/", requestContent).Result;
 
-				// This read assumes the content stream is a MemoryStream, otherwise the cast
-				// throws and the catch returns false.
-				string response = UTF8Encoding.UTF8.GetString(((MemoryStream)httpResponse.Content.ReadAsStreamAsync().Result).ToArray());
-
 				if (!httpResponse.IsSuccessStatusCode)
 					return false;
 
