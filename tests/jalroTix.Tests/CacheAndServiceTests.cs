@@ -2,6 +2,8 @@ using System;
 using System.Data.Entity.Infrastructure;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Threading;
 using jalroTix.Model;
 using Quartz;
@@ -57,13 +59,13 @@ namespace jalroTix.Tests
                 {
                     // The import job chains the schedule job, which schedules the sync job at once.
                     IScheduler scheduler = null;
-                    for (int i = 0; i < 600 && !HasSynced(scheduler); i++)
+                    for (int i = 0; i < 600 && !HasSynced(scheduler, conf); i++)
                     {
                         Thread.Sleep(100);
                         scheduler = SchedulerRepository.Instance.Lookup("DefaultQuartzScheduler").Result;
                     }
 
-                    Assert.True(HasSynced(scheduler));
+                    Assert.True(HasSynced(scheduler, conf));
                     Assert.True(scheduler.CheckExists(new JobKey("jalroTixJob", "jalroTixGroup")).Result);
                     Assert.Equal(new[] { DalrotiaEISApi.ORGANIZATION_URL_PREFIX + "org-1/" }, conf.OrganizationsOfAdmin);
                 }
@@ -78,12 +80,21 @@ namespace jalroTix.Tests
         }
 
         /// <summary>
-        /// A directory user is in EIS and no job runs any more.
+        /// A directory user is in EIS and no job runs any more. EIS is asked through a client of the
+        /// test's own: the program's shared client must not be used beside a running job.
         /// </summary>
-        static bool HasSynced(IScheduler scheduler)
+        static bool HasSynced(IScheduler scheduler, jalroTixConf conf)
         {
-            return scheduler != null && DalrotiaEISApi.GetInstance().FindOne("alice.anders@example.test")?.email != null
-                && scheduler.GetCurrentlyExecutingJobs().Result.Count == 0;
+            if (scheduler == null)
+            {
+                return false;
+            }
+            using (HttpClient client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", conf.GetAccessToken());
+                string users = client.GetStringAsync(DalrotiaEISApi.USER_URL_PREFIX + "?email=alice.anders%40example.test").Result;
+                return users.Contains("alice.anders@example.test") && scheduler.GetCurrentlyExecutingJobs().Result.Count == 0;
+            }
         }
 
         /// <summary>
